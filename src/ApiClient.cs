@@ -42,6 +42,12 @@ namespace WinFormsApp1
     /// </summary>
     public static class ApiClient
     {
+        /// <summary>
+        /// The server's address: the WOTOPT_API_BASE_URL environment variable, else the product's
+        /// site.
+        /// </summary>
+        public static string BaseUrl => Environment.GetEnvironmentVariable("WOTOPT_API_BASE_URL") ?? "https://www.lannetor.example";
+
         // One shared instance so connections are reused across requests.
         private static readonly HttpClient Http = CreateClient();
 
@@ -74,7 +80,7 @@ namespace WinFormsApp1
         /// </summary>
         public static Task<ApiResponse> SendHeartbeatAsync(CancellationToken cancellationToken)
         {
-            HttpRequestMessage request = CreatePostRequest("https://www.lannetor.example/api/heart");
+            HttpRequestMessage request = CreatePostRequest($"{BaseUrl}/api/heart");
             string installId = InstallationIdentity.Get();
             if (installId != null)
             {

@@ -8,7 +8,7 @@ namespace WinFormsApp1
 {
     public partial class Form1 : System.Windows.Forms.Form
     {
-        private const string ApiBaseUrl = "https://www.lannetor.example";
+        private static string ApiBaseUrl => ApiClient.BaseUrl;
         private static readonly TimeSpan RetryDelay = TimeSpan.FromSeconds(5);
 
         private Uri _updatePage;
@@ -52,7 +52,7 @@ namespace WinFormsApp1
         // entry; false tells the caller to retry.
         private async Task<bool> TryStartAsync(CancellationToken cancellationToken)
         {
-            ApiResponse info = await ApiClient.GetAsync("https://www.lannetor.example/api/app/info", cancellationToken);
+            ApiResponse info = await ApiClient.GetAsync($"{ApiBaseUrl}/api/app/info", cancellationToken);
             // A null result (network failure, timeout, bad JSON) and any non-200 code both mean
             // retry.
             if (info?.IsOk != true)

@@ -10,7 +10,7 @@ namespace WinFormsApp1
     /// </summary>
     public static class KeyStorage
     {
-        private static readonly string Dir =
+        internal static readonly string Dir =
             System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "WotOpt");
         private static readonly string FilePath = System.IO.Path.Combine(Dir, "key.dat");
 
