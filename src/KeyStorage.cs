@@ -29,8 +29,8 @@ namespace WinFormsApp1
                 if (!File.Exists(FilePath)) return null;
                 // Trim drops surrounding whitespace such as a trailing newline. Invalid Base64
                 // throws FormatException and ends in the catch.
-                byte[] encrypted = Convert.FromBase64String(File.ReadAllText(FilePath).Trim());
-                Key = Encoding.UTF8.GetString(encrypted);
+                byte[] bytes = Convert.FromBase64String(File.ReadAllText(FilePath).Trim());
+                Key = Encoding.UTF8.GetString(bytes);
                 return Key;
             }
             catch
