@@ -11,8 +11,8 @@ namespace WinFormsApp1
     public static class KeyStorage
     {
         internal static readonly string Dir =
-            System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "WotOpt");
-        private static readonly string FilePath = System.IO.Path.Combine(Dir, "key.dat");
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "WotOpt");
+        private static readonly string FilePath = Path.Combine(Dir, "key.dat");
 
         // One read per process (and a write-through on Save/Clear): the key only changes
         // through this class. The file write still happens immediately.
