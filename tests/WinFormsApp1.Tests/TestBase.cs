@@ -27,12 +27,18 @@ namespace WinFormsApp1.Tests
         {
             // On Mono the application data folder follows XDG_CONFIG_HOME; set before anything reads it.
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "wotopt-tests-" + Guid.NewGuid().ToString("N")));
+            // Opens the display before any test server starts; under Mono the first connection
+            // failed now and then once the listener's threads were running.
+            Application.DoEvents();
         }
 
         protected readonly ConcurrentDictionary<string, (int Status, string Body)> Answers = new ConcurrentDictionary<string, (int, string)>();
         protected readonly ConcurrentQueue<(string Path, string Key, string InstallId, string Body)> Requests = new ConcurrentQueue<(string, string, string, string)>();
         private readonly HttpListener _listener = new HttpListener();
         private readonly List<Form> _forms = new List<Form>();
+        // Mono may finish a request inside Show, so an answer that early would let Load's
+        // continuation run before the window is up; the server holds answers until Show returns.
+        private readonly SemaphoreSlim _showing = new SemaphoreSlim(1);
 
         protected TestBase()
         {
@@ -56,6 +62,8 @@ namespace WinFormsApp1.Tests
                 var request = context.Request;
                 string path = request.Url.AbsolutePath;
                 Requests.Enqueue((path, request.Headers["X-License-Key"], request.Headers["X-Install-Id"], new StreamReader(request.InputStream).ReadToEnd()));
+                await _showing.WaitAsync();
+                _showing.Release();
                 if (Answers.TryGetValue(path, out var answer))
                 {
                     byte[] body = Encoding.UTF8.GetBytes(answer.Body);
@@ -89,7 +97,8 @@ namespace WinFormsApp1.Tests
         {
             SynchronizationContext.SetSynchronizationContext(_context ??= new RecordingContext());
             _forms.Add(form);
-            form.Show();
+            _showing.Wait();
+            try { form.Show(); } finally { _showing.Release(); }
             return form;
         }
 
